@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Drawing;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Windows.Forms;
 
 namespace Network_Configrator
@@ -207,6 +211,70 @@ namespace Network_Configrator
 
         private void LB_PrinterList_SelectedIndexChanged(object sender, EventArgs e)
         {
+        }
+
+        // SNMPv1 GetRequest, community "public", for sysDescr.0 (1.3.6.1.2.1.1.1.0).
+        private static readonly byte[] SysDescrRequest =
+        {
+            0x30, 0x26, 0x02, 0x01, 0x00, 0x04, 0x06, 0x70, 0x75, 0x62, 0x6C, 0x69, 0x63,
+            0xA0, 0x19, 0x02, 0x01, 0x01, 0x02, 0x01, 0x00, 0x02, 0x01, 0x00,
+            0x30, 0x0E, 0x30, 0x0C, 0x06, 0x08, 0x2B, 0x06, 0x01, 0x02, 0x01, 0x01, 0x01, 0x00, 0x05, 0x00
+        };
+
+        private void getMachineList()
+        {
+            LB_PrinterList.Items.Clear();
+            IPAddress broadcast = IPAddress.Parse(ConfigurationManager.AppSettings["BroadcastAddress"]);
+            using (UdpClient client = new UdpClient())
+            {
+                client.EnableBroadcast = true;
+                client.Client.ReceiveTimeout = 2000;
+                try
+                {
+                    client.Send(SysDescrRequest, SysDescrRequest.Length, new IPEndPoint(broadcast, 161));
+                    while (true)
+                    {
+                        IPEndPoint machine = null;
+                        byte[] reply = client.Receive(ref machine);
+                        LB_PrinterList.Items.Add(machine.Address + "  " + getDescription(reply));
+                    }
+                }
+                catch (SocketException)
+                {
+                    // No reply for two seconds, or no network: the list keeps what was found.
+                }
+            }
+        }
+
+        private static string getDescription(byte[] reply)
+        {
+            // Walks the reply's BER elements; the variable binding's OCTET STRING comes last.
+            string description = "";
+            int pos = 0;
+            while (pos + 1 < reply.Length)
+            {
+                byte tag = reply[pos++];
+                int length = reply[pos++];
+                if (length > 0x80)
+                {
+                    int count = length & 0x7F;
+                    length = 0;
+                    while (count-- > 0)
+                    {
+                        length = (length << 8) | reply[pos++];
+                    }
+                }
+                if ((tag & 0x20) != 0)
+                {
+                    continue;
+                }
+                if (tag == 0x04)
+                {
+                    description = Encoding.ASCII.GetString(reply, pos, length);
+                }
+                pos += length;
+            }
+            return description;
         }
 
         protected override void Dispose(bool disposing)
