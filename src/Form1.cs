@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
+using System.Diagnostics;
 using System.Drawing;
 using System.Net;
 using System.Net.Sockets;
@@ -211,6 +212,42 @@ namespace Network_Configrator
 
         private void LB_PrinterList_SelectedIndexChanged(object sender, EventArgs e)
         {
+        }
+
+        private void LB_PrinterList_DoubleClick(object sender, EventArgs e)
+        {
+            BT_Select_Click(sender, e);
+        }
+
+        private void BT_Select_Click(object sender, EventArgs e)
+        {
+            if (LB_PrinterList.SelectedItem != null)
+            {
+                openMachinePage(LB_PrinterList.SelectedItem.ToString().Split(' ')[0]);
+            }
+        }
+
+        private void BT_Connect_Click(object sender, EventArgs e)
+        {
+            string address = TB_DirectAddress.Text.Trim();
+            if (address.Length > 0)
+            {
+                openMachinePage(address);
+            }
+        }
+
+        private void openMachinePage(string address)
+        {
+            // A network printer serves its settings as a web page; the default browser opens it.
+            string url = "http://" + address + "/";
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                Process.Start("xdg-open", url);
+            }
+            else
+            {
+                Process.Start(url);
+            }
         }
 
         // SNMPv1 GetRequest, community "public", for sysDescr.0 (1.3.6.1.2.1.1.1.0).
